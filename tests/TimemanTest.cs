@@ -51,7 +51,7 @@ public abstract class TimemanTest : IDisposable
     protected static string Text(object owner, string label) => Get<Label>(owner, label).Text;
 
     protected static object Raise(object owner, string method, params object[] args) =>
-        owner.GetType().GetMethod(method, Any, null, args.Select(a => a.GetType() == typeof(Form1) || a is Form ? typeof(object) : a.GetType()).ToArray(), null)
+        owner.GetType().GetMethod(method, Any, null, args.Select(a => a is Form ? typeof(object) : a.GetType()).ToArray(), null)
             .Invoke(owner, args);
 
     protected static void Click(object owner, string control) => Raise(Get<Control>(owner, control), "OnClick", EventArgs.Empty);
