@@ -84,8 +84,7 @@ public class JobTests : TimemanTest
         Start("sec= 125 600 630 650\r\nmsg2= 質疑開始\r\nSecondWindow= 1\r\n");
         Configure(f3 =>
         {
-            Assert.Equal(new decimal[] { 2, 5, 10, 0, 10, 30, 10, 50 },
-                new[] { "R1M", "R1S", "R2M", "R2S", "R3M", "R3S", "R4M", "R4S" }.Select(n => Get<NumericUpDown>(f3, n).Value));
+            Assert.Equal(new decimal[] { 2, 5, 10, 0, 10, 30, 10, 50 }, Times(f3));
             Assert.Equal("質疑開始", Get<TextBox>(f3, "R2Msg").Text);
             Assert.False(Get<NumericUpDown>(f3, "R4M").Enabled);
             Click(f3, "RepeatOption");

@@ -29,8 +29,7 @@ public class RuleTests : TimemanTest
             Assert.True(Get<CheckBox>(f3, "RepeatOption").Checked);
             Assert.True(Get<NumericUpDown>(f3, "R4M").Enabled);
             Assert.False(Get<CheckBox>(f3, "TimeOption").Checked);
-            Assert.Equal(new decimal[] { 1, 10, 2, 10, 0, 0, 0, 0 },
-                new[] { "R1M", "R1S", "R2M", "R2S", "R3M", "R3S", "R4M", "R4S" }.Select(n => Get<NumericUpDown>(f3, n).Value));
+            Assert.Equal(new decimal[] { 1, 10, 2, 10, 0, 0, 0, 0 }, Times(f3));
             Assert.Equal("二鈴", Get<TextBox>(f3, "R2Msg").Text);
             Assert.Equal(0, Get<ListBox>(f3, "listBox1").SelectedIndex);
             Click(f3, "Cancel");

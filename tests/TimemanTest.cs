@@ -48,6 +48,10 @@ public abstract class TimemanTest : IDisposable
 
     protected static void Set(object owner, string field, object value) => owner.GetType().GetField(field, Any).SetValue(owner, value);
 
+    /// <summary>The minutes and seconds of bells 1-3 and of the next start, as Form3 shows them.</summary>
+    protected static decimal[] Times(Form3 f3) =>
+        new[] { "R1M", "R1S", "R2M", "R2S", "R3M", "R3S", "R4M", "R4S" }.Select(n => Get<NumericUpDown>(f3, n).Value).ToArray();
+
     protected static string Text(object owner, string label) => Get<Label>(owner, label).Text;
 
     protected static object Raise(object owner, string method, params object[] args) =>
