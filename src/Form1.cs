@@ -152,7 +152,14 @@ namespace Timeman
             {
 
             }
+            // The label keeps its font when the new one is equal, so only a replaced font is
+            // disposed.
+            System.Drawing.Font oldFont = this.MainTime.Font;
             this.MainTime.Font = new System.Drawing.Font("MS UI Gothic", (float)fsize);
+            if (this.MainTime.Font != oldFont)
+            {
+                oldFont.Dispose();
+            }
             x = this.ClientSize.Width * 0.5 - haba / 2 - yinti * fsize;
             y = (this.ClientSize.Height - 30) * 0.39 - moji1 / 2 - ytexti * fsize + 30;
             this.MainTime.Location = new System.Drawing.Point((int)x, (int)y);
@@ -181,7 +188,12 @@ namespace Timeman
 
                 }
             }
+            oldFont = this.Comment.Font;
             this.Comment.Font = new System.Drawing.Font("MS UI Gothic", (float)fsize);
+            if (this.Comment.Font != oldFont)
+            {
+                oldFont.Dispose();
+            }
             x = 0;
             y = (this.ClientSize.Height - 30) * 0.8 + 30;
             this.Comment.Location = new System.Drawing.Point((int)x, (int)y);
@@ -199,10 +211,11 @@ namespace Timeman
         }
         public void ToNormalScreen()
         {
-            // The size is restored before the border and state are changed back.
-            this.ClientSize = prevFormSize;
+            // The border and state are changed back before the size is restored, so the size is
+            // set with the border in place and not taken as the restored window's outer size.
             this.FormBorderStyle = prevFormStyle;
             this.WindowState = prevFormState;
+            this.ClientSize = prevFormSize;
             FullScreenMode = false;
         }
         /// <summary>

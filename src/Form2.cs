@@ -3,8 +3,8 @@
  * positions from the client size on every resize. Other code sets the text through writeMainTime
  * and writeComment. Double-clicking the form, panel or labels, the panel's context menu, or Escape
  * while in full screen switches between a borderless maximized window and the previous window. The
- * previous window's state is captured on entering full screen and used to restore it. Close
- * requests are cancelled, and the constructor removes Close from the window menu.
+ * previous window's state is captured on entering full screen and used to restore it. A user's
+ * close requests are cancelled, and the constructor removes Close from the window menu.
  */
 using System;
 using System.Collections.Generic;
@@ -239,7 +239,11 @@ namespace Timeman
                 mainHeight = heightRatio * fontSize;
             }
 
+            // The label keeps its font when the new one is equal, so only a replaced font is
+            // disposed.
+            System.Drawing.Font oldFont = MainTime.Font;
             MainTime.Font = new System.Drawing.Font("MS UI Gothic", (float)fontSize);
+            if (MainTime.Font != oldFont) { oldFont.Dispose(); }
 
             // With size 125.4: 182.5 − 178.9 − 32.6 ≈ −29.0, which the int cast truncates to −28,
             // so the label may start left of the client area.
@@ -260,7 +264,9 @@ namespace Timeman
                 if (fontSize < 1) { fontSize = 1; }
             }
 
+            oldFont = Comment.Font;
             Comment.Font = new System.Drawing.Font("MS UI Gothic", (float)fontSize);
+            if (Comment.Font != oldFont) { oldFont.Dispose(); }
             commentLeft = 0;
             commentTop = this.ClientSize.Height * 0.8;
             Comment.Location = new Point((int)commentLeft, (int)commentTop);
@@ -288,8 +294,8 @@ namespace Timeman
 
         private void OnFormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
-            // Every close request that reaches this handler is refused, whatever its CloseReason.
-            e.Cancel = true;
+            // A user's close request is refused; a shutdown, logoff or application exit is not.
+            e.Cancel = (e.CloseReason == CloseReason.UserClosing);
         }
 
         /// <summary>
@@ -318,14 +324,14 @@ namespace Timeman
         }
 
         /// <summary>
-        /// Restores the client size, then the border and window state, from values stored by
+        /// Restores the border and window state, then the client size, from values stored by
         /// ToFullScreen or the constructor. These two public methods leave the menu items
         /// unchanged; only the On handlers swap them.
         /// </summary>
         public void ToNormalScreen() {
-            this.ClientSize = prevFormSize;
             this.FormBorderStyle = prevFormStyle;
             this.WindowState = prevFormState;
+            this.ClientSize = prevFormSize;
             FullScreenMode = false;
         }
 

@@ -85,6 +85,8 @@ namespace Timeman
           if (disposing)
               if (components != null)
                   components.Dispose();
+          // A preview may still be playing; stopping it also frees its pinned buffer.
+          StopWaveSound();
           base.Dispose(disposing);
       }
 
@@ -551,25 +553,34 @@ namespace Timeman
          TimeOption.Checked= pointer.TimeOption;
          SecondWindowOption.Checked= pointer.Form2Option;
          // Stored times are whole seconds and are split into minutes and seconds, e.g. 125 gives 2
-         // min 5 s. Each Value must fall inside the control's range, 0 to 1000 for minutes and 0
-         // to 55 for seconds, or the setter throws.
-         R1M.Value= pointer.sTimeSet[0].time/60;
-         R1S.Value= pointer.sTimeSet[0].time%60;
-         R2M.Value= pointer.sTimeSet[1].time/60;
-         R2S.Value= pointer.sTimeSet[1].time%60;
-         R3M.Value= pointer.sTimeSet[2].time/60;
-         R3S.Value= pointer.sTimeSet[2].time%60;
-         R4M.Value= pointer.sTimeSet[3].time/60;
-         R4S.Value= pointer.sTimeSet[3].time%60;
+         // min 5 s. Each value is held to the control's range, 0 to 1000 for minutes and 0 to 55
+         // for seconds, so a time the dialog cannot show does not stop the load.
+         SetTimeField(R1M, pointer.sTimeSet[0].time/60);
+         SetTimeField(R1S, pointer.sTimeSet[0].time%60);
+         SetTimeField(R2M, pointer.sTimeSet[1].time/60);
+         SetTimeField(R2S, pointer.sTimeSet[1].time%60);
+         SetTimeField(R3M, pointer.sTimeSet[2].time/60);
+         SetTimeField(R3S, pointer.sTimeSet[2].time%60);
+         SetTimeField(R4M, pointer.sTimeSet[3].time/60);
+         SetTimeField(R4S, pointer.sTimeSet[3].time%60);
          R1Msg.Text= pointer.sTimeSet[0].text;
          R2Msg.Text= pointer.sTimeSet[1].text;
          R3Msg.Text= pointer.sTimeSet[2].text;
          R4Msg.Text= pointer.sTimeSet[3].text;
-         listBox1.SelectedIndex = pointer.SoundIndex;
+         // An index outside the list selects nothing, which plays the third set, as it did.
+         listBox1.SelectedIndex = (-1 <= pointer.SoundIndex && pointer.SoundIndex < listBox1.Items.Count)
+            ? pointer.SoundIndex : -1;
 
          // The next-start time only applies when repeat is on, so its fields are greyed out
          // otherwise. The same rule is reapplied after a click and after a file load.
          R4M.Enabled= R4S.Enabled= RepeatOption.Checked;
+      }
+      /// <summary>
+      /// Sets a minute or second field from a stored time, held to the field's range.
+      /// </summary>
+      private static void SetTimeField(NumericUpDown field, int value)
+      {
+         field.Value= Math.Max(field.Minimum, Math.Min(field.Maximum, value));
       }
       /// <summary>
       /// OKボタンが押されたとき、画面の設定値を変数に書き込んでいる。
@@ -625,78 +636,80 @@ namespace Timeman
         if( openFileDialog1.ShowDialog() == DialogResult.OK ) {
             // The file is read as Shift_JIS, the same encoding OnWriteFile uses, so Japanese
             // messages survive a save and reload.
-            StreamReader sr = new StreamReader(openFileDialog1.FileName,System.Text.Encoding.GetEncoding("Shift_JIS"));
-            string str, strtemp;
-            int temp;
-            int[] sec_temp = new int[4];
-            // Each line is matched by whether its key appears anywhere in it. The first key that
-            // matches in this else-if order wins, and lines with no known key are ignored, so the
-            // order of lines in the file does not matter.
-            while( (str=sr.ReadLine()) != null ) 
+            using (StreamReader sr = new StreamReader(openFileDialog1.FileName,System.Text.Encoding.GetEncoding("Shift_JIS")))
             {
-                if ( 0 <= str.IndexOf("repeat=") ) {
-                    strtemp = str.Replace("repeat=","");
-                    // The writer puts a space after "=", as in "repeat= 1". int.Parse accepts
-                    // leading and trailing white space, so this still reads as 1. Text that cannot
-                    // be parsed counts as 0, which means off.
-                    try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
-                    RepeatOption.Checked = ( temp == 1 );
+                string str, strtemp;
+                int temp;
+                int[] sec_temp = new int[4];
+                // Each line is matched by whether its key appears anywhere in it. The first key that
+                // matches in this else-if order wins, and lines with no known key are ignored, so the
+                // order of lines in the file does not matter.
+                while( (str=sr.ReadLine()) != null ) 
+                {
+                    if ( 0 <= str.IndexOf("repeat=") ) {
+                        strtemp = str.Replace("repeat=","");
+                        // The writer puts a space after "=", as in "repeat= 1". int.Parse accepts
+                        // leading and trailing white space, so this still reads as 1. Text that cannot
+                        // be parsed counts as 0, which means off.
+                        try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
+                        RepeatOption.Checked = ( temp == 1 );
 
-                } else if ( 0 <= str.IndexOf("dispTime=") ) {
-                    strtemp = str.Replace("dispTime=","");
-                    try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
-                    TimeOption.Checked = ( temp == 1 );
+                    } else if ( 0 <= str.IndexOf("dispTime=") ) {
+                        strtemp = str.Replace("dispTime=","");
+                        try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
+                        TimeOption.Checked = ( temp == 1 );
 
-                } else if ( 0 <= str.IndexOf("SecondWindow=") ) {
-                    strtemp = str.Replace("SecondWindow=","");
-                    try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
-                    SecondWindowOption.Checked = ( temp == 1 );
+                    } else if ( 0 <= str.IndexOf("SecondWindow=") ) {
+                        strtemp = str.Replace("SecondWindow=","");
+                        try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
+                        SecondWindowOption.Checked = ( temp == 1 );
 
-                } else if ( 0 <= str.IndexOf("Sound=") ) {
-                    strtemp = str.Replace("Sound=","");
-                    try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
-                    // An index outside the list's items makes the setter throw.
-                    listBox1.SelectedIndex = temp;
+                    } else if ( 0 <= str.IndexOf("Sound=") ) {
+                        strtemp = str.Replace("Sound=","");
+                        try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
+                        // An index outside the list's items selects nothing, as in OnLoad.
+                        listBox1.SelectedIndex = (-1 <= temp && temp < listBox1.Items.Count) ? temp : -1;
 
-                } else if ( 0 <= str.IndexOf("sec=") ) {
-                    strtemp = str.Replace("sec=","");
-                    strtemp = strtemp.Trim();
-                    // The line holds four times in seconds separated by single spaces, e.g. "sec=
-                    // 125 300 600 60". Trim removes the space left after the key. A missing or
-                    // unreadable field is caught and becomes 0.
-                    string [] strsplit = strtemp.Split(' ');
-                    int i;
-                    for (i=0; i<4; i++) {
-                        try{ sec_temp[i] = int.Parse( strsplit[i] ); }catch{ sec_temp[i] = 0; }
+                    } else if ( 0 <= str.IndexOf("sec=") ) {
+                        strtemp = str.Replace("sec=","");
+                        strtemp = strtemp.Trim();
+                        // The line holds four times in seconds separated by single spaces, e.g. "sec=
+                        // 125 300 600 60". Trim removes the space left after the key. A missing or
+                        // unreadable field is caught and becomes 0.
+                        string [] strsplit = strtemp.Split(' ');
+                        int i;
+                        for (i=0; i<4; i++) {
+                            try{ sec_temp[i] = int.Parse( strsplit[i] ); }catch{ sec_temp[i] = 0; }
+                        }
+                        // The same minute and second split as in OnLoad applies here, held to the
+                        // same control ranges.
+                        SetTimeField(R1M, sec_temp[0]/60);
+                        SetTimeField(R1S, sec_temp[0]%60);
+                        SetTimeField(R2M, sec_temp[1]/60);
+                        SetTimeField(R2S, sec_temp[1]%60);
+                        SetTimeField(R3M, sec_temp[2]/60);
+                        SetTimeField(R3S, sec_temp[2]%60);
+                        SetTimeField(R4M, sec_temp[3]/60);
+                        SetTimeField(R4S, sec_temp[3]%60);
+
+                    } else if ( 0 <= str.IndexOf("msg1=") ) {
+                        strtemp = str.Replace("msg1=","");
+						// Trim drops the space the writer adds after the key, and also any leading or
+						// trailing spaces in the message itself.
+						R1Msg.Text = strtemp.Trim();
+                    } else if ( 0 <= str.IndexOf("msg2=") ) {
+                        strtemp = str.Replace("msg2=","");
+						R2Msg.Text = strtemp.Trim();
+                    } else if ( 0 <= str.IndexOf("msg3=") ) {
+                        strtemp = str.Replace("msg3=","");
+						R3Msg.Text = strtemp.Trim();
+                    } else if ( 0 <= str.IndexOf("msg4=") ) {
+                        strtemp = str.Replace("msg4=","");
+						R4Msg.Text = strtemp.Trim();
                     }
-                    // The same minute and second split as in OnLoad applies here, so the same
-                    // control ranges must hold.
-                    R1M.Value = sec_temp[0]/60;
-                    R1S.Value = sec_temp[0]%60;
-                    R2M.Value = sec_temp[1]/60;
-                    R2S.Value = sec_temp[1]%60;
-                    R3M.Value = sec_temp[2]/60;
-                    R3S.Value = sec_temp[2]%60;
-                    R4M.Value = sec_temp[3]/60;
-                    R4S.Value = sec_temp[3]%60;
-
-                } else if ( 0 <= str.IndexOf("msg1=") ) {
-                    strtemp = str.Replace("msg1=","");
-					// Trim drops the space the writer adds after the key, and also any leading or
-					// trailing spaces in the message itself.
-					R1Msg.Text = strtemp.Trim();
-                } else if ( 0 <= str.IndexOf("msg2=") ) {
-                    strtemp = str.Replace("msg2=","");
-					R2Msg.Text = strtemp.Trim();
-                } else if ( 0 <= str.IndexOf("msg3=") ) {
-                    strtemp = str.Replace("msg3=","");
-					R3Msg.Text = strtemp.Trim();
-                } else if ( 0 <= str.IndexOf("msg4=") ) {
-                    strtemp = str.Replace("msg4=","");
-					R4Msg.Text = strtemp.Trim();
                 }
+                sr.Close();
             }
-            sr.Close();
             // The repeat box may have changed while reading, so the grey-out state is brought back
             // in line with it.
             R4M.Enabled= R4S.Enabled= RepeatOption.Checked;

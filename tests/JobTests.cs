@@ -166,6 +166,9 @@ public class JobTests : TimemanTest
         form2.Close();
         Assert.False(form2.IsDisposed);
         Assert.True(form2.Visible);
+        var exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+        Raise(form2, "OnFormClosing", exit);
+        Assert.False(exit.Cancel);
     }
 
     [Fact]
