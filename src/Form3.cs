@@ -567,9 +567,7 @@ namespace Timeman
          R2Msg.Text= pointer.sTimeSet[1].text;
          R3Msg.Text= pointer.sTimeSet[2].text;
          R4Msg.Text= pointer.sTimeSet[3].text;
-         // An index outside the list selects nothing, which plays the third set, as it did.
-         listBox1.SelectedIndex = (-1 <= pointer.SoundIndex && pointer.SoundIndex < listBox1.Items.Count)
-            ? pointer.SoundIndex : -1;
+         SetSoundIndex(pointer.SoundIndex);
 
          // The next-start time only applies when repeat is on, so its fields are greyed out
          // otherwise. The same rule is reapplied after a click and after a file load.
@@ -581,6 +579,14 @@ namespace Timeman
       private static void SetTimeField(NumericUpDown field, int value)
       {
          field.Value= Math.Max(field.Minimum, Math.Min(field.Maximum, value));
+      }
+      /// <summary>
+      /// Selects a stored sound. An index outside the list selects nothing, which plays the third
+      /// set, as the stored value itself does in Form1.
+      /// </summary>
+      private void SetSoundIndex(int index)
+      {
+         listBox1.SelectedIndex= (-1 <= index && index < listBox1.Items.Count) ? index : -1;
       }
       /// <summary>
       /// OKボタンが押されたとき、画面の設定値を変数に書き込んでいる。
@@ -667,8 +673,7 @@ namespace Timeman
                     } else if ( 0 <= str.IndexOf("Sound=") ) {
                         strtemp = str.Replace("Sound=","");
                         try{ temp = int.Parse( strtemp ); }catch{ temp = 0; }
-                        // An index outside the list's items selects nothing, as in OnLoad.
-                        listBox1.SelectedIndex = (-1 <= temp && temp < listBox1.Items.Count) ? temp : -1;
+                        SetSoundIndex(temp);
 
                     } else if ( 0 <= str.IndexOf("sec=") ) {
                         strtemp = str.Replace("sec=","");
