@@ -171,8 +171,8 @@ namespace Timeman
         /// <summary>
         /// Builds the controls, then reads Handle, which creates the native window so GetSystemMenu
         /// can return its window menu. RemoveMenu then deletes the Close command by command id
-        /// (flag 0), which also disables the title-bar close box. Finally it sizes the text for the
-        /// initial client area and seeds the restore fields, so ToNormalScreen has values even if
+        /// (MF_BYCOMMAND), which also disables the title-bar close box. Finally it sizes the text for
+        /// the initial client area and seeds the restore fields, so ToNormalScreen has values even if
         /// ToFullScreen never ran.
         /// </summary>
         public Form2()
@@ -181,7 +181,7 @@ namespace Timeman
             // メニューの取得
             IntPtr hMenu = GetSystemMenu( this.Handle, 0);
             // メニューの無効化
-            RemoveMenu(hMenu, SC_CLOSE, 0);
+            RemoveMenu(hMenu, SC_CLOSE, MF_BYCOMMAND);
 
             setFontandPosition();
 
