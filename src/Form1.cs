@@ -114,16 +114,16 @@ namespace Timeman
         /// </summary>
         private void setFontandPosition() //フォントサイズの自動調整
         {
-            // hitsuyou is the text width per point of font size, and moji is the text height per
-            // point. Both are tuned for "00:00" in MS UI Gothic.
-            double hitsuyou = 2.8533333333333335;
-            double moji = 0.92;
+            // widthRatio is the text width per point of font size, and heightRatio is the text height
+            // per point. Both are tuned for "00:00" in MS UI Gothic.
+            double widthRatio = 2.8533333333333335;
+            double heightRatio = 0.92;
 
             double fsize;
-            double haba, moji1, x, y;
-            double yinti = 0.26;
-            double ytexti = 0.22;
-            fsize = (this.ClientSize.Height - 30) * (0.39 * 2) / moji;
+            double width, height, x, y;
+            double rightMargin = 0.26;
+            double topMargin = 0.22;
+            fsize = (this.ClientSize.Height - 30) * (0.39 * 2) / heightRatio;
             if (fsize < 1)
             {
                 fsize = 1;
@@ -132,11 +132,11 @@ namespace Timeman
             {
 
             }
-            haba = hitsuyou * fsize;
-            moji1 = moji * fsize;
-            if (this.ClientSize.Width * 0.98 < haba)
+            width = widthRatio * fsize;
+            height = heightRatio * fsize;
+            if (this.ClientSize.Width * 0.98 < width)
             {
-                fsize = fsize * this.ClientSize.Width * 0.98 / haba;
+                fsize = fsize * this.ClientSize.Width * 0.98 / width;
                 if (fsize < 1)
                 {
                     fsize = 1;
@@ -145,8 +145,8 @@ namespace Timeman
                 {
 
                 }
-                haba = hitsuyou * fsize;
-                moji1 = moji * fsize;
+                width = widthRatio * fsize;
+                height = heightRatio * fsize;
             }
             else
             {
@@ -160,8 +160,8 @@ namespace Timeman
             {
                 oldFont.Dispose();
             }
-            x = this.ClientSize.Width * 0.5 - haba / 2 - yinti * fsize;
-            y = (this.ClientSize.Height - 30) * 0.39 - moji1 / 2 - ytexti * fsize + 30;
+            x = this.ClientSize.Width * 0.5 - width / 2 - rightMargin * fsize;
+            y = (this.ClientSize.Height - 30) * 0.39 - height / 2 - topMargin * fsize + 30;
             this.MainTime.Location = new System.Drawing.Point((int)x, (int)y);
 
             // The comment font is 15% of the usable height. Twelve times that size is taken as the
@@ -175,10 +175,10 @@ namespace Timeman
             else
             {
             }
-            haba = fsize * 12;
-            if (this.ClientSize.Width * 0.98 < haba)
+            width = fsize * 12;
+            if (this.ClientSize.Width * 0.98 < width)
             {
-                fsize = this.ClientSize.Width * 0.98 * fsize / haba;
+                fsize = this.ClientSize.Width * 0.98 * fsize / width;
                 if (fsize < 1)
                 {
                     fsize = 1;
