@@ -128,10 +128,6 @@ namespace Timeman
             {
                 fsize = 1;
             }
-            else
-            {
-
-            }
             width = widthRatio * fsize;
             height = heightRatio * fsize;
             if (this.ClientSize.Width * 0.98 < width)
@@ -141,16 +137,8 @@ namespace Timeman
                 {
                     fsize = 1;
                 }
-                else
-                {
-
-                }
                 width = widthRatio * fsize;
                 height = heightRatio * fsize;
-            }
-            else
-            {
-
             }
             // The label keeps its font when the new one is equal, so only a replaced font is
             // disposed.
@@ -172,9 +160,6 @@ namespace Timeman
             {
                 fsize = 1;
             }
-            else
-            {
-            }
             width = fsize * 12;
             if (this.ClientSize.Width * 0.98 < width)
             {
@@ -182,10 +167,6 @@ namespace Timeman
                 if (fsize < 1)
                 {
                     fsize = 1;
-                }
-                else
-                {
-
                 }
             }
             oldFont = this.Comment.Font;
@@ -749,9 +730,6 @@ namespace Timeman
             if ((Tick - OrginTick) < 0)
             {
                 Tick = Tick + 24 * 60 * 60 * 1000;
-            }
-            else
-            {
             }
             CurTime = (Tick - OrginTick) / 1000;
             // The timer fires every 20 ms, but the display and bell logic run only when the
