@@ -1,5 +1,5 @@
 /*
- * One test a job of ../shared/JOBS.md, each through a Form1 made as Program.Main makes it, with a
+ * One test for each job of the program, each through a Form1 made as Program.Main makes it, with a
  * Timeman.ini written beside the running exe. Timed jobs move the run's origin instead of waiting.
  */
 using System;
@@ -14,7 +14,7 @@ public class JobTests : TimemanTest
     const string Bells = "dispTime= 1\r\nsec= 5 10 15 20\r\nmsg1= 一鈴です\r\nmsg2= 二鈴です\r\nmsg3= 終了です\r\nmsg4= 開始\r\nSecondWindow= 1\r\nSound= 1\r\n";
 
     [Fact]
-    public void J1_StartShowsTheWindowReadsTheIniAndLogs()
+    public void StartShowsTheWindowReadsTheIniAndLogs()
     {
         Start("repeat= 1\r\n" + Bells);
         Assert.Equal("TimeManager", form.Text);
@@ -32,7 +32,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J2_TimedRunRingsTheThreeBellsAndEnds()
+    public void TimedRunRingsTheThreeBellsAndEnds()
     {
         Start("repeat= 0\r\n" + Bells);
         form.OnKeyDown(form, new KeyEventArgs(Keys.F1));
@@ -51,7 +51,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J3_RepeatRestartsTheCountAtTheCycleLength()
+    public void RepeatRestartsTheCountAtTheCycleLength()
     {
         Start("repeat= 1\r\n" + Bells);
         Click(form, "Start");
@@ -66,7 +66,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J4_StopEndsTheRun()
+    public void StopEndsTheRun()
     {
         Start("repeat= 1\r\n" + Bells);
         Click(form, "Start");
@@ -79,7 +79,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J5_ConfigurationShowsAppliesAndCancels()
+    public void ConfigurationShowsAppliesAndCancels()
     {
         Start("sec= 125 600 630 650\r\nmsg2= 質疑開始\r\nSecondWindow= 1\r\n");
         Configure(f3 =>
@@ -115,7 +115,7 @@ public class JobTests : TimemanTest
     [InlineData(1, "pipo")]
     [InlineData(2, "teen")]
     [InlineData(-1, "teen")]
-    public void J6_BellPreviewAndRunPlayTheChosenSet(int sound, string set)
+    public void BellPreviewAndRunPlayTheChosenSet(int sound, string set)
     {
         Start("repeat= 1\r\nSound= " + sound + "\r\n");
         Click(form, "Start");
@@ -132,7 +132,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J7_SettingsFileIsSavedAndReadBack()
+    public void SettingsFileIsSavedAndReadBack()
     {
         Start("repeat= 0\r\n" + Bells);
         Configure(f3 =>
@@ -156,7 +156,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J8_SecondWindowMirrorsAndRefusesToClose()
+    public void SecondWindowMirrorsAndRefusesToClose()
     {
         Start("repeat= 0\r\n" + Bells);
         Click(form, "Start");
@@ -172,7 +172,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J9_FullScreenAndBackInBothWindows()
+    public void FullScreenAndBackInBothWindows()
     {
         // Windows that X has not mapped yet: once mapped, Mono reads the maximized state back from
         // X wrongly on 64-bit machines, and keeps the outer size when a border changes, so only the
@@ -202,7 +202,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J10_TextFollowsTheClientSize()
+    public void TextFollowsTheClientSize()
     {
         Start("repeat= 0\r\n" + Bells);
         foreach (Form window in new Form[] { form, form2 })
@@ -218,7 +218,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J11_AboutOpensModallyAndCloses()
+    public void AboutOpensModallyAndCloses()
     {
         Start("");
         Form4 about = null;
@@ -233,7 +233,7 @@ public class JobTests : TimemanTest
     }
 
     [Fact]
-    public void J12_ExitSavesTheSettingsForTheNextStart()
+    public void ExitSavesTheSettingsForTheNextStart()
     {
         Start("repeat= 0\r\n" + Bells);
         form.RepeatOption = true;
